@@ -235,7 +235,7 @@ namespace TestAddinForOfficeFromStore
             // 
             // adxRibbonGroup2
             // 
-            this.adxRibbonGroup2.Caption = "Settings on the file system";
+            this.adxRibbonGroup2.Caption = "Settings in the registry";
             this.adxRibbonGroup2.Controls.Add(this.label1Path);
             this.adxRibbonGroup2.Controls.Add(this.label1Read);
             this.adxRibbonGroup2.Controls.Add(this.button1);
@@ -266,7 +266,7 @@ namespace TestAddinForOfficeFromStore
             // 
             // adxRibbonGroup3
             // 
-            this.adxRibbonGroup3.Caption = "Settings in the registry";
+            this.adxRibbonGroup3.Caption = "Settings on the file system";
             this.adxRibbonGroup3.Controls.Add(this.label2Path);
             this.adxRibbonGroup3.Controls.Add(this.label2Read);
             this.adxRibbonGroup3.Controls.Add(this.button2);

@@ -8,7 +8,7 @@ namespace TestAddinForOfficeFromStore
 {
     /// <summary>
     /// Settings kept in settings.xml in the folder of the executing assembly. Saving is allowed
-    /// only when that file already existed at load time.
+    /// only when that file already existed at load time and could be read.
     /// </summary>
     class FileSettings : Settings
     {
@@ -43,9 +43,10 @@ namespace TestAddinForOfficeFromStore
             }
             catch (Exception ex)
             {
-                // A read or parse failure is only logged. CanSave then keeps the base default of
-                // true, and the dictionary may be partly filled.
+                // A read or parse failure is logged, and the file, which may hold more than the
+                // partly filled dictionary, is not saved over.
                 Debug.WriteLine("!!! FileSettingscs.  exception=" + ex.Message);
+                this.CanSave = false;
             }
         }
 

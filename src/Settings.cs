@@ -96,9 +96,8 @@ namespace TestAddinForOfficeFromStore
 
         protected void ParseSettingsString(String entireString)
         {
-            // Null means nothing was stored. An empty string is not caught here and goes to
-            // LoadXml.
-            if (entireString == null) return;
+            // Null or an empty string means nothing was stored.
+            if (String.IsNullOrEmpty(entireString)) return;
             XmlDocument doc = new XmlDocument();
             // With no resolver, external DTDs and entities are not fetched while parsing.
             doc.XmlResolver = null;

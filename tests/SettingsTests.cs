@@ -77,5 +77,21 @@ namespace Tests
             Assert.StartsWith("no  file at ", file.Source);
             Assert.False(file.CanSave);
         }
+
+        [Fact]
+        public void AnUnreadableSettingsFileIsNotSavedOver()
+        {
+            Stores(null, "<settings><setting name=\"Button2\" state=\"1\" />");
+            Assert.False(new FileSettings().CanSave);
+        }
+
+        [Fact]
+        public void AnEmptyStoredStringMeansNothingStored()
+        {
+            Stores("", null);
+            RegistrySettings settings = new RegistrySettings();
+            Assert.Equal("(missing)", settings.RawValue("Button1"));
+            Assert.True(settings.CanSave);
+        }
     }
 }
