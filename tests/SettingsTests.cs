@@ -11,6 +11,7 @@ namespace Tests
 {
     public class SettingsTests
     {
+        internal const string SettingsKey = "Software\\Default Company\\TestAddinForOfficeFromStore\\Settings";
         internal static readonly string SettingsFile = Path.Combine(
             Path.GetDirectoryName(new Uri(typeof(Settings).Assembly.CodeBase).LocalPath), "settings.xml");
 
@@ -20,8 +21,7 @@ namespace Tests
             Registry.CurrentUser.DeleteSubKeyTree("Software\\Default Company", false);
             if (registryXml != null)
             {
-                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(
-                    "Software\\Default Company\\TestAddinForOfficeFromStore\\Settings"))
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
                 {
                     key.SetValue("XML", registryXml);
                 }
