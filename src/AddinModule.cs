@@ -70,9 +70,11 @@ namespace TestAddinForOfficeFromStore
             // The raw string is fetched separately so the label can show exactly what was stored,
             // for example "(missing)" or "0", next to how it was interpreted.
             string rawValue = settingsFromRegistry.RawValue("Button1");
-            // The indexer throws for any stored text other than "0", "1" or empty, and that
-            // exception leaves this handler before the remaining labels and buttons are set.
-            bool buttonValue = settingsFromRegistry["Button1"];
+            // The indexer throws for any stored text other than "0", "1" or empty; such a state is
+            // shown as it was stored and taken as not pressed, so the handler still goes on to set
+            // every label and button and to create the file settings.
+            bool buttonValue = false;
+            try { buttonValue = settingsFromRegistry["Button1"]; } catch (Exception) { }
             label1Path.Caption = settingsFromRegistry.Source;
             label1Read.Caption = "The button state obtained from settings is '" + rawValue + "'; it is interpreted as '"
                                 + (buttonValue ? "(pressed)" : "(not pressed)") + "'";
@@ -83,7 +85,8 @@ namespace TestAddinForOfficeFromStore
             // Each store keeps its own dictionary, so Button2's state here comes only from the
             // settings file.
             rawValue = settingsFromFile.RawValue("Button2");
-            buttonValue = settingsFromFile["Button2"];
+            buttonValue = false;
+            try { buttonValue = settingsFromFile["Button2"]; } catch (Exception) { }
             label2Path.Caption = settingsFromFile.Source;
             label2Read.Caption = "The button state obtained from settings is '" + rawValue + "'; it is interpreted as '"
                 + (buttonValue ? "(pressed)" : "(not pressed)") + "'";

@@ -53,6 +53,7 @@ namespace TestAddinForOfficeFromStore
                                                                   Settings.Manufacturer,
                                                                   Settings.ProductName), true);
                 key.SetValue(valueName, this.SaveToString());
+                key.Close();
                 this.Saved();
             }
             catch (Exception ex)

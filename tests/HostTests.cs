@@ -119,6 +119,18 @@ namespace Tests
                 Assert.Equal(1, Click(host, "Save settings"));
             }
             Assert.Contains("name=\"Button2\" state=\"1\"", File.ReadAllText(SettingsTests.SettingsFile));
+
+            // An unexpected state in the registry is shown, taken as not pressed, and the file is still read.
+            SettingsTests.Stores("<settings><setting name=\"Button1\" state=\"true\" /></settings>",
+                "<settings><setting name=\"Button2\" state=\"1\" /></settings>");
+            using (ExcelHost host = new ExcelHost())
+            {
+                host.Show();
+                Assert.Contains("'true'; it is interpreted as '(not pressed)'\nToggle Button1 [not pressed]\n", Shown(host));
+                Assert.Contains("Toggle Button2 [pressed]", Shown(host));
+                Click(host, "Toggle Button1");
+                Assert.Equal(2, Click(host, "Save settings"));
+            }
         }
     }
 }
