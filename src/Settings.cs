@@ -72,9 +72,7 @@ namespace TestAddinForOfficeFromStore
             {
                 // Only "1" or "0" is ever stored here, so written values always read back without
                 // throwing.
-                String state = null;
-                if (value) state = "1";
-                if (!value) state = "0";
+                String state = value ? "1" : "0";
                 if (settingsDictionary.ContainsKey(name))
                 {
                     settingsDictionary[name] = state;
