@@ -40,7 +40,7 @@ namespace TestAddinForOfficeFromStore
         {
             base.UninstallControls();
         }
-        public static AddinModule CurrentInstance
+        public static new AddinModule CurrentInstance
         {
             get
             {
