@@ -37,7 +37,7 @@ namespace TestAddinForOfficeFromStore
                     // Source is overwritten with a message, which is safe only because CanSave is
                     // false and Save never uses it as a path.
                     this.Source = "no  file at " + fullFilePath;
-                    System.Diagnostics.Debug.WriteLine("!!! " + this.Source);
+                    Debug.WriteLine("!!! " + this.Source);
                     this.CanSave = false;
                 }
             }
@@ -58,7 +58,7 @@ namespace TestAddinForOfficeFromStore
             {
                 // Replaces the whole file with the dictionary contents. Entries that were read but
                 // never changed are written back unchanged.
-                System.IO.File.WriteAllText(this.Source, this.SaveToString());
+                File.WriteAllText(this.Source, this.SaveToString());
                 this.Saved();
             }
             catch (Exception ex)

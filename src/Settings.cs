@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Xml;
 using System.IO;
 
@@ -128,7 +127,7 @@ namespace TestAddinForOfficeFromStore
                 settingNode.Attributes.Append(stateAttribute);
                 rootNode.AppendChild(settingNode);
             }
-            using (System.IO.StringWriter sw = new System.IO.StringWriter())
+            using (StringWriter sw = new StringWriter())
             {
                 using (XmlWriter xw = XmlWriter.Create(sw))
                 {
